@@ -72,8 +72,7 @@ namespace Verse
         public bool Dead => health.Dead;
         public bool Downed => health.Downed;
         public bool IsColonist { get; set; }
-        public bool IsSlave { get; set; }
-        public bool IsFreeColonist => IsColonist && !IsSlave;
+        public bool IsFreeColonist => IsColonist;
         public bool InMentalState { get; set; }
 
         public DevelopmentalStage DevelopmentalStage => ageTracker.CurLifeStage.developmentalStage;
