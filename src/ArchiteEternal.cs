@@ -37,16 +37,16 @@ namespace ArchiteEternalYouth
         /// <returns>如果安全(包括头部, 眼部, 背包, 或无服饰), 返回 true; 否则返回 false。</returns>
         public static bool IsSafeForCrossAge(Thing thing)
         {
-            // 检查1a: 如果不是服装, 直接放行
+            // 如果不是服装, 直接放行
             if (thing?.def?.apparel is null) return true;
 
-            // 检查1b: 如果服装没有任何贴图 (纯数值/Buff衣服), 直接绕过贴图渲染,无影响
+            // 如果服装没有任何贴图 (纯数值/Buff衣服), 直接绕过贴图渲染,无影响
             if (thing.def.apparel.wornGraphicPath.NullOrEmpty()) return true;
 
-            // 检查2: 【核心拦截】 如果是头套或眼罩, 点名放行
+            // 【核心拦截】 如果是头套或眼罩, 点名放行
             if (thing.def.apparel.LastLayer == ApparelLayerDefOf.Overhead || thing.def.apparel.LastLayer == ApparelLayerDefOf.EyeCover) return true;
             
-            // 检查3: 【兼容拦截】 如果Mod作者明确将其渲染为背包, 尊重作者意图并放行
+            // 【兼容拦截】 如果Mod作者明确将其渲染为背包, 尊重作者意图并放行
             if (thing is Apparel apparel && apparel.RenderAsPack()) return true;
 
             // 如果以上所有检查都未通过, 说明它是身体服饰, 不安全
@@ -55,7 +55,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁1/18:服装检测入口(PawnCanWear)— 对安全服饰(头、眼、背包或无贴图)的穿戴判断进入 ClothingScope。
+    /// 服装检测入口(PawnCanWear)— 对安全服饰(头、眼、背包或无贴图)的穿戴判断进入 ClothingScope。
     /// </summary>
     [HarmonyPatch(typeof(Apparel), "PawnCanWear")]
     public static class Patch_Apparel_PawnCanWear
@@ -85,7 +85,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁2/18:装备可用性校验(EquipmentUtility.CanEquip)— 对安全服饰的装备判断进入 ClothingScope。
+    /// 装备可用性校验(EquipmentUtility.CanEquip)— 对安全服饰的装备判断进入 ClothingScope。
     /// </summary>
     [HarmonyPatch(typeof(EquipmentUtility), "CanEquip", new Type[] { typeof(Thing), typeof(Pawn), typeof(string), typeof(bool) },
     new ArgumentType[] { ArgumentType.Normal, ArgumentType.Normal, ArgumentType.Out, ArgumentType.Normal })]
@@ -112,7 +112,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁3/18:怀孕入口(PregnancyUtility.CanEverProduceChild)— 识别生育判定路径，通过 ReproductionScope 进入繁殖上下文并在方法结束时离开。
+    /// 怀孕入口(PregnancyUtility.CanEverProduceChild)— 识别生育判定路径，通过 ReproductionScope 进入繁殖上下文并在方法结束时离开。
     /// </summary>
     [HarmonyPatch(typeof(PregnancyUtility), "CanEverProduceChild")]
     public static class Patch_PregnancyEntry
@@ -125,7 +125,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁4/18:手术检查入口(Recipe_ExtractOvum.AvailableReport / Recipe_Surgery.AvailableOnNow)— 在检查期间进入 ReproductionScope。
+    /// 手术检查入口(Recipe_ExtractOvum.AvailableReport / Recipe_Surgery.AvailableOnNow)— 在检查期间进入 ReproductionScope。
     /// </summary>
     [HarmonyPatch(typeof(Recipe_ExtractOvum), "AvailableReport")]
     public static class Patch_SurgeryEntry_Report
@@ -149,7 +149,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁5/18:不育判定(Pawn.Sterile)— 在 ReproductionScope 范围内且 pawn 持有 Eternal 基因时，强制不育判定为 false。
+    /// 不育判定(Pawn.Sterile)— 在 ReproductionScope 范围内且 pawn 持有 Eternal 基因时，强制不育判定为 false。
     /// </summary>
     [HarmonyPatch(typeof(Pawn), "Sterile")]
     public static class Patch_Pawn_Sterile
@@ -168,7 +168,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁6/18:统计求值(StatWorker.GetValue)— 计算 Fertility 统计时进入 ReproductionScope。
+    /// 统计求值(StatWorker.GetValue)— 计算 Fertility 统计时进入 ReproductionScope。
     /// </summary>
     [HarmonyPatch(typeof(StatWorker), "GetValue", new Type[] { typeof(StatRequest), typeof(bool) })]
     public static class Patch_StatWorker_ReproductionContext
@@ -195,7 +195,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁7/18:统计数据界面的可见性(ShouldShowFor)— 判断 Fertility 统计是否显示时进入 ReproductionScope。
+    /// 统计数据界面的可见性(ShouldShowFor)— 判断 Fertility 统计是否显示时进入 ReproductionScope。
     /// </summary>
     [HarmonyPatch(typeof(StatWorker), "ShouldShowFor")]
     public static class Patch_StatWorker_ShouldShow
@@ -223,7 +223,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁8/18:统计部分的解释文本(StatPart_FertilityByGenderAge.ExplanationPart)— 在生成生育统计解释文本时进入 ReproductionScope 上下文。
+    /// 统计部分的解释文本(StatPart_FertilityByGenderAge.ExplanationPart)— 在生成生育统计解释文本时进入 ReproductionScope 上下文。
     /// </summary>
     [HarmonyPatch(typeof(StatPart_FertilityByGenderAge), "ExplanationPart")]
     public static class Patch_StatPart_FertilityByGenderAge_Explanation
@@ -236,7 +236,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁9/18:受精报告(HumanOvum.CanFertilizeReport)— 在生成受精报告时进入 ReproductionScope。
+    /// 受精报告(HumanOvum.CanFertilizeReport)— 在生成受精报告时进入 ReproductionScope。
     /// </summary>
     [HarmonyPatch(typeof(HumanOvum), nameof(HumanOvum.CanFertilizeReport))]
     public static class Patch_HumanOvum_CanFertilizeReport
@@ -249,7 +249,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁10/18:卵子的 Gizmo 与浮动菜单 — 在生成期间进入 ReproductionScope。
+    /// 卵子的 Gizmo 与浮动菜单 — 在生成期间进入 ReproductionScope。
     /// </summary>
     [HarmonyPatch(typeof(HumanOvum), nameof(HumanOvum.GetGizmos))]
     public static class Patch_HumanOvum_GetGizmos
@@ -272,7 +272,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁11/18:胚胎植入报告(HumanEmbryo.CanImplantReport)— 在生成报告时进入 ReproductionScope。
+    /// 胚胎植入报告(HumanEmbryo.CanImplantReport)— 在生成报告时进入 ReproductionScope。
     /// </summary>
     [HarmonyPatch(typeof(HumanEmbryo), nameof(HumanEmbryo.CanImplantReport))]
     public static class Patch_HumanEmbryo_CanImplantReport
@@ -285,7 +285,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁12/18:胚胎的 Gizmo(HumanEmbryo.GetGizmos)— 在生成期间进入 ReproductionScope。
+    /// 胚胎的 Gizmo(HumanEmbryo.GetGizmos)— 在生成期间进入 ReproductionScope。
     /// </summary>
     [HarmonyPatch(typeof(HumanEmbryo), nameof(HumanEmbryo.GetGizmos))]
     public static class Patch_HumanEmbryo_GetGizmos
@@ -298,7 +298,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁13/18:手术完成性(Recipe_ImplantEmbryo.CompletableEver)— 对持有基因的手术对象强制视为可完成，确保胚胎植入能够继续完成手术流程。
+    /// 手术完成性(Recipe_ImplantEmbryo.CompletableEver)— 对持有基因的手术对象强制视为可完成，确保胚胎植入能够继续完成手术流程。
     /// </summary>
     [HarmonyPatch(typeof(Recipe_ImplantEmbryo), "CompletableEver")]
     public static class Patch_Recipe_ImplantEmbryo_Completable
@@ -319,7 +319,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁14/18:怀孕概率的求值入口(PregnancyUtility.PregnancyChanceForPawn)— 在概率计算前进入 ReproductionScope。
+    /// 怀孕概率的求值入口(PregnancyUtility.PregnancyChanceForPawn)— 在概率计算前进入 ReproductionScope。
     /// </summary>
     [HarmonyPatch(typeof(PregnancyUtility), nameof(PregnancyUtility.PregnancyChanceForPawn))]
     public static class Patch_PregnancyUtility_Chance
@@ -332,7 +332,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁15/18:送回家园(WorldPawns.PassToWorld)— 持有基因的殖民者被送往世界、处于 Free 或 Captured 状态且未被任务保留时，触发 Void-Anchor 流程，将其送回玩家家园地图。
+    /// 送回家园(WorldPawns.PassToWorld)— 持有基因的殖民者被送往世界、处于 Free 或 Captured 状态且未被任务保留时，触发 Void-Anchor 流程，将其送回玩家家园地图。
     /// </summary>
     [HarmonyPatch(typeof(WorldPawns), nameof(WorldPawns.PassToWorld))]
     public static class Patch_WorldPawns_PassToWorld_EternalRescue
@@ -409,7 +409,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁16/18:倒地不死(TakeDamage + ShouldBeDead)— 持有基因的角色倒地后不再受到伤害，且不会被判定为死亡。
+    /// 倒地不死(TakeDamage + ShouldBeDead)— 持有基因的角色倒地后不再受到伤害，且不会被判定为死亡。
     /// </summary>
     [HarmonyPatch(typeof(Thing), nameof(Thing.TakeDamage))]
     public static class Patch_Thing_TakeDamage_EternalInvincible
@@ -458,7 +458,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁17/18:恋爱按钮显示(CanDrawTryRomance)— 为持有基因且已生成的自由殖民者强行启用。
+    /// 恋爱按钮显示(CanDrawTryRomance)— 为持有基因且已生成的自由殖民者强行启用。
     /// </summary>
     [HarmonyPatch(typeof(SocialCardUtility), "CanDrawTryRomance")]
     public static class Patch_SocialCardUtility_CanDrawTryRomance
@@ -480,7 +480,7 @@ namespace ArchiteEternalYouth
     }
 
     /// <summary>
-    /// 补丁18/18:恋爱资格判定(RelationsUtility.RomanceEligible / RomanceEligiblePair)— 判定在 InteractionScope 内执行，对持有基因的单位强制返回允许。
+    /// 恋爱资格判定(RelationsUtility.RomanceEligible / RomanceEligiblePair)— 判定在 InteractionScope 内执行，对持有基因的单位强制返回允许。
     /// </summary>
     [HarmonyPatch(typeof(RelationsUtility), nameof(RelationsUtility.RomanceEligible))]
     public static class Patch_RelationsUtility_RomanceEligible
@@ -567,7 +567,7 @@ namespace ArchiteEternalYouth
                     float totalCorrection = 0f;   // 加法修正(反向演算)
                     bool hasAgeImpact = false;
 
-                    // 统合 A:生命阶段的常规寿龄参数
+                    // 生命阶段的常规寿龄参数
                     if (pawn.ageTracker?.CurLifeStage != null)
                     {
                         // A factor within 0.0001 of 1 leaves totalProtection unchanged and does
@@ -587,7 +587,7 @@ namespace ArchiteEternalYouth
                         }
                     }
 
-                    // 统合 B:通过反射读取统计部分 (Age / AgeOffset)
+                    // 通过反射读取统计部分 (Age / AgeOffset)
                     if (stat.parts != null)
                     {
                         foreach (var p in stat.parts)

@@ -18,7 +18,7 @@ using Verse.AI;
 namespace ArchiteEternalYouth
 {
     // ============================================================
-    // 1. 服装作用域：放宽发育阶段检查（使用作用域栈）
+    // 服装作用域：放宽发育阶段检查（使用作用域栈）
     // ============================================================
 
     // 在服装作用域内，将发育阶段同时视为 Child 与 Adult
@@ -64,7 +64,7 @@ namespace ArchiteEternalYouth
     }
 
     // ============================================================
-    // 2. 属性缩放补偿与统计面板说明
+    // 属性缩放补偿与统计面板说明
     // ============================================================
 
     public static class GeneUtility
@@ -95,7 +95,7 @@ namespace ArchiteEternalYouth
         }
     }
 
-    // A. 注入 StatWorker 详细面板说明（生命阶段补偿）
+    // 注入 StatWorker 详细面板说明（生命阶段补偿）
     [HarmonyPatch(typeof(StatWorker), nameof(StatWorker.GetOffsetsAndFactorsExplanation))]
     public static class Patch_StatWorker_GetExplanation
     {
@@ -162,7 +162,7 @@ namespace ArchiteEternalYouth
         }
     }
 
-    // B. 在附加说明中为年龄 StatPart 独立加入永生条目
+    // 在附加说明中为年龄 StatPart 独立加入永生条目
     [HarmonyPatch(typeof(StatWorker), nameof(StatWorker.GetAdditionalOffsetsAndFactorsExplanation))]
     public static class Patch_StatWorker_GetAdditionalExplanation
     {
@@ -230,7 +230,7 @@ namespace ArchiteEternalYouth
         }
     }
 
-    // C. 在年龄 StatPart 的变换中反向补偿年龄影响
+    // 在年龄 StatPart 的变换中反向补偿年龄影响
     [HarmonyPatch(typeof(StatPart_Age), "TransformValue")]
     public static class Patch_StatPart_Age_TransformValue
     {

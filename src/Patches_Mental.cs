@@ -30,7 +30,7 @@ namespace ArchiteEternalYouth
     }
 
     // ============================================================
-    // 1A. 统计上归零：在心灵防护作用域内，将感应灵敏度（PsychicSensitivity）强制归零
+    // 统计上归零：在心灵防护作用域内，将感应灵敏度（PsychicSensitivity）强制归零
     // ============================================================
     [HarmonyPatch(typeof(StatWorker), nameof(StatWorker.GetValue), new System.Type[] { typeof(StatRequest), typeof(bool) })]
     public static class Patch_StatWorker_PsychicSensitivity_Liar
@@ -52,7 +52,7 @@ namespace ArchiteEternalYouth
     }
 
     // ============================================================
-    // 1B. 情绪上归零：阻止心灵类负面情绪
+    // 情绪上归零：阻止心灵类负面情绪
     // ============================================================
     [HarmonyPatch(typeof(Thought), nameof(Thought.MoodOffset))]
     public static class Patch_Thought_MoodOffset_PsychicProtection
@@ -74,7 +74,7 @@ namespace ArchiteEternalYouth
     }
 
     // ============================================================
-    // 2. 心灵防护作用域的入口
+    // 心灵防护作用域的入口
     // ============================================================
     [HarmonyPatch(typeof(ThoughtWorker_PsychicDrone), "CurrentStateInternal")]
     public static class Patch_ThoughtWorker_Drone_Scope
@@ -132,7 +132,7 @@ namespace ArchiteEternalYouth
     }
 
     // ============================================================
-    // 3. 免疫心灵伤害 (Psychic Damage Immunity)
+    // 免疫心灵伤害 (Psychic Damage Immunity)
     // ============================================================
     [HarmonyPatch(typeof(Pawn), "PreApplyDamage")]
     public static class Patch_Pawn_PsychicDamageImmunity
@@ -153,7 +153,7 @@ namespace ArchiteEternalYouth
     }
 
     // ============================================================
-    // 4. 免昏迷 (Consciousness Protection)
+    // 免昏迷 (Consciousness Protection)
     // ============================================================
     [HarmonyPatch(typeof(PawnCapacityUtility), nameof(PawnCapacityUtility.CalculateCapacityLevel))]
     public static class Patch_PawnCapacityUtility_ConsciousnessFloor

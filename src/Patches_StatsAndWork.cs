@@ -13,7 +13,7 @@ using System.Collections.Generic;
 namespace ArchiteEternalYouth
 {
     // ============================================================
-    // 1. 统计属性全局最终防线 (Stat Post-Finalization Buffer)
+    // 统计属性全局最终防线 (Stat Post-Finalization Buffer)
     // 解决部分自定义代码绕过 GetOffsetsAndFactorsExplanation 钩子的问题
     // ============================================================
     [HarmonyPatch(typeof(StatWorker), "GetValueUnfinalized")]
@@ -47,7 +47,7 @@ namespace ArchiteEternalYouth
     }
 
     // ============================================================
-    // 2. 工作强度禁区强制解除 (Disabled Work Types Override)
+    // 工作强度禁区强制解除 (Disabled Work Types Override)
     // 移除因年龄而被禁用的工作类型
     // ============================================================
     [HarmonyPatch(typeof(Pawn), nameof(Pawn.GetDisabledWorkTypes))]
