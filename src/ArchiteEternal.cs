@@ -346,11 +346,11 @@ namespace ArchiteEternalYouth
             if (pawn != null && !pawn.Dead && pawn.IsColonist && EternalYouth_GeneDefOf.HasEitherGene(pawn))
             {
                 WorldPawnSituation worldPawnSituation = Find.WorldPawns.GetSituation(pawn);
-                bool flag = (worldPawnSituation == WorldPawnSituation.Captured || worldPawnSituation == WorldPawnSituation.Free);
-                if (flag && !pawn.IsReservedByQuestOrQuestBeingGenerated())
+                if ((worldPawnSituation == WorldPawnSituation.Captured || worldPawnSituation == WorldPawnSituation.Free)
+                    && !pawn.IsReservedByQuestOrQuestBeingGenerated())
                 {
                     // One home map is chosen. With no home map the pawn stays in the world.
-                    Map map = (Find.AnyPlayerHomeMap);
+                    Map map = Find.AnyPlayerHomeMap;
                     if (map != null && Find.WorldPawns.Contains(pawn))
                     {
                         // The move is deferred until the current long event finishes. Contains is
@@ -374,13 +374,13 @@ namespace ArchiteEternalYouth
             // The anchor is any spawned colonist other than the rescued pawn. Without one, the map
             // center is used.
             Pawn anchorPawn = targetMap.mapPawns.AllPawnsSpawned.FirstOrDefault(p => p.IsColonist && p != pawn);
-            IntVec3 testCell = anchorPawn?.Position ?? targetMap.Center;
+            IntVec3 anchorCell = anchorPawn?.Position ?? targetMap.Center;
 
             // Looks for a random walkable cell within radius 4 of the anchor.
-            if (!CellFinder.TryFindRandomSpawnCellForPawnNear(testCell, targetMap, out var spawnCell, 4, (IntVec3 c) => c.Walkable(targetMap)))
+            if (!CellFinder.TryFindRandomSpawnCellForPawnNear(anchorCell, targetMap, out var spawnCell, 4, (IntVec3 c) => c.Walkable(targetMap)))
             {
                 // If no cell is found, the pawn spawns on the anchor cell itself.
-                spawnCell = testCell;
+                spawnCell = anchorCell;
             }
 
             GenSpawn.Spawn(pawn, spawnCell, targetMap);
@@ -394,10 +394,9 @@ namespace ArchiteEternalYouth
             }
 
             // Falls back to a fixed English name when no active gene is returned.
-            string geneName = (GeneUtility.GetActiveEternalYouthGene(pawn)?.LabelCap) ?? "Archite Eternal";
+            string geneName = GeneUtility.GetActiveEternalYouthGene(pawn)?.LabelCap ?? "Archite Eternal";
             string mapName = targetMap.Parent.Label;
-            string headerKey = "ArchiteRescueLetterLabel";
-            string letterLabel = headerKey.Translate(geneName);
+            string letterLabel = "ArchiteRescueLetterLabel".Translate(geneName);
             // The named arguments PAWN, GENE and TARGET are what the translation key refers to.
             string letterText = "ArchiteRescueLetterContent".Translate(pawn.Named("PAWN"), geneName.Named("GENE"), mapName.Named("TARGET"));
 

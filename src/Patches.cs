@@ -56,7 +56,7 @@ namespace ArchiteEternalYouth
         {
             if (ClothingScope.active)
             {
-                __result = ((uint)developmentalStage & (uint)query) != 0U;
+                __result = (developmentalStage & query) != 0;
                 return false;
             }
             return true;

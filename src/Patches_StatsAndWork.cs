@@ -35,12 +35,12 @@ namespace ArchiteEternalYouth
                     // A stage factor f nets to 1/f. With f = 0.5 and a base of 10, the game gives
                     // 5, and dividing by 0.25 gives 20. A stat with no stage factor gets 1 and is
                     // unchanged.
-                    __result = (float)(__result / (factor * factor));
+                    __result = __result / (factor * factor);
 
                     // 补偿年龄偏移偏置
                     float offset = StatUtility.GetStatOffsetFromList(stage.statOffsets, ___stat);
                     // 直接摘掉 -2*offset
-                    __result = (float)(__result - 2 * offset);
+                    __result = __result - 2 * offset;
                 }
             }
         }
