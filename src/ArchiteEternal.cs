@@ -19,8 +19,6 @@ using System.Reflection;
 using System.Text;
 using UnityEngine;
 using Verse;
-using Verse.AI;
-using Verse.AI.Group;
 using Verse.Sound;
 
 namespace ArchiteEternalYouth

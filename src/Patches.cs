@@ -13,7 +13,6 @@ using System.Reflection;
 using System.Linq;
 using System.Text;
 using System;
-using Verse.AI;
 
 namespace ArchiteEternalYouth
 {

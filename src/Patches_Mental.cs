@@ -8,7 +8,6 @@
  */
 using RimWorld;
 using Verse;
-using Verse.AI;
 using HarmonyLib;
 using System.Linq;
 

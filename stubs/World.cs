@@ -156,17 +156,6 @@ namespace Verse.Sound
     }
 }
 
-// src/ imports these two namespaces without using a type of them; they are declared so the imports resolve.
-namespace Verse.AI
-{
-    public static class NamespaceOfAI { }
-}
-
-namespace Verse.AI.Group
-{
-    public static class NamespaceOfGroups { }
-}
-
 namespace RimWorld.Planet
 {
     public class MapParent
