@@ -4,6 +4,7 @@ using System;
 using System.IO;
 using System.Linq;
 using ArchiteEternalYouth;
+using RimWorld;
 using Verse;
 
 string modFolder = Path.GetFullPath(args.Length > 0 ? args[0] : ".");
@@ -13,7 +14,7 @@ var race = new RaceProperties();
 race.lifeStageAges.Add(new LifeStageAge { def = new LifeStageDef { label = "child", developmentalStage = DevelopmentalStage.Child }, minAge = 3f });
 race.lifeStageAges.Add(new LifeStageAge { def = new LifeStageDef { label = "adult" }, minAge = 18f });
 var pawn = new Pawn { def = new ThingDef { defName = "Human", race = race }, Name = "Mira", gender = Gender.Female };
-pawn.ageTracker.AgeBiologicalTicks = 25 * Pawn_AgeTracker.TicksPerYear;
+pawn.ageTracker.AgeBiologicalTicks = 25 * GenDate.TicksPerYear;
 
 pawn.genes.AddGene(EternalYouth_GeneDefOf.EternalYouth_Archon_Male);
 

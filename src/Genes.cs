@@ -2,7 +2,7 @@
  * Base gene that caps biological age, forces a sex and attaches an info condition once the pawn is
  * past the baby stage; two subclasses supply the sex and the condition def. The work runs only
  * once. PostAdd tries it immediately, and while the pawn is still a baby the tick handler retries
- * on a 2500-tick hash interval until it succeeds. The saved flag stops it from rerunning after a
+ * once an in-game hour, on a hash interval, until it succeeds. The saved flag stops it from rerunning after a
  * load, and removing the gene removes the condition.
  */
 using RimWorld;
@@ -33,7 +33,7 @@ namespace ArchiteEternalYouth
             base.TickInterval(delta);
             // IsHashIntervalTick offsets the interval by the pawn's hash, so pawns waiting to
             // initialise don't all retry on the same tick.
-            if (Active && !initialized && pawn.IsHashIntervalTick(2500, delta))
+            if (Active && !initialized && pawn.IsHashIntervalTick(GenDate.TicksPerHour, delta))
             {
                 CheckTransform();
             }

@@ -90,8 +90,6 @@ namespace Verse
 
     public class Pawn_AgeTracker
     {
-        public const long TicksPerYear = 3600000L;
-
         private Pawn pawn;
         private long ageBiologicalTicksInt;
 
@@ -103,8 +101,8 @@ namespace Verse
             set => ageBiologicalTicksInt = value;
         }
 
-        public float AgeBiologicalYearsFloat => (float)ageBiologicalTicksInt / TicksPerYear;
-        public int AgeBiologicalYears => (int)(ageBiologicalTicksInt / TicksPerYear);
+        public float AgeBiologicalYearsFloat => (float)ageBiologicalTicksInt / GenDate.TicksPerYear;
+        public int AgeBiologicalYears => (int)(ageBiologicalTicksInt / GenDate.TicksPerYear);
 
         /// <summary>The last of the race's life stages whose age the pawn has reached.</summary>
         public LifeStageDef CurLifeStage
@@ -272,6 +270,12 @@ namespace Verse
 namespace RimWorld
 {
     using Verse;
+
+    public static class GenDate
+    {
+        public const int TicksPerHour = 2500;
+        public const int TicksPerYear = 3600000;
+    }
 
     public class Apparel : Thing
     {

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Runtime.CompilerServices;
 using ArchiteEternalYouth;
+using RimWorld;
 using Verse;
 using Xunit;
 
@@ -31,7 +32,7 @@ namespace ArchiteEternalYouth.Tests
         public static Pawn MakePawn(float years, Gender gender, GeneDef gene = null)
         {
             var pawn = new Pawn { def = Human, gender = gender, Name = "Pawn" + years };
-            pawn.ageTracker.AgeBiologicalTicks = (long)(years * Pawn_AgeTracker.TicksPerYear);
+            pawn.ageTracker.AgeBiologicalTicks = (long)(years * GenDate.TicksPerYear);
             if (gene != null) pawn.genes.AddGene(gene);
             return pawn;
         }

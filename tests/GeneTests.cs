@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Reflection;
 using HarmonyLib;
+using RimWorld;
 using Verse;
 using Xunit;
 using static ArchiteEternalYouth.EternalYouth_GeneDefOf;
@@ -52,7 +53,7 @@ namespace ArchiteEternalYouth.Tests
             Assert.Equal(Gender.Male, pawn.gender);
             Assert.Empty(pawn.health.hediffSet.hediffs);
 
-            pawn.ageTracker.AgeBiologicalTicks = 20 * Pawn_AgeTracker.TicksPerYear;
+            pawn.ageTracker.AgeBiologicalTicks = 20 * GenDate.TicksPerYear;
             gene.TickInterval(2500);
             Assert.Equal(13, pawn.ageTracker.AgeBiologicalYears);
             Assert.Equal(Gender.Female, pawn.gender);
@@ -63,7 +64,7 @@ namespace ArchiteEternalYouth.Tests
             loaded.def = gene.def;
             loaded.pawn = pawn;
             Scribe.Load(loaded, saved);
-            pawn.ageTracker.AgeBiologicalTicks = 20 * Pawn_AgeTracker.TicksPerYear;
+            pawn.ageTracker.AgeBiologicalTicks = 20 * GenDate.TicksPerYear;
             loaded.TickInterval(2500);
             Assert.Equal(20, pawn.ageTracker.AgeBiologicalYears);
         }

@@ -81,7 +81,7 @@ namespace ArchiteEternalYouth.Tests
             Assert.StartsWith("<color=#00FFFF>Archite reversal of age effects:</color>", tip);
             Assert.Contains(" - Stage14: x200% & -1", tip);
 
-            carrier.ageTracker.AgeBiologicalTicks = 25 * Pawn_AgeTracker.TicksPerYear;
+            carrier.ageTracker.AgeBiologicalTicks = 25 * GenDate.TicksPerYear;
             Assert.Null(info.TipStringExtra);
         }
     }
